@@ -59,7 +59,7 @@ namespace HealthMonitoring
             // get the loggername from the config
             _logName = config["loggerName"];
 
-            if (String.IsNullOrEmpty("loggerName")) {
+            if (String.IsNullOrEmpty(_logName)) {
                 throw new ProviderException("A default logger name must be provided");
             }
 
