@@ -12,7 +12,7 @@ nginx -p "$PWD/" -c nginx.conf -e stderr &
 web=$!
 echo "serving http://127.0.0.1:8080/ (FastCGI server $fastcgi, nginx $web)"
 
-trap 'kill $fastcgi $web 2>/dev/null' EXIT
+trap 'kill $fastcgi $web 2>/dev/null; wait' EXIT
 trap exit INT TERM
 # Either server ending ends the site.
 wait -n
